@@ -1,0 +1,17 @@
+namespace ClientNetworking.Models.Friend
+{
+    public class GetFriendOnlineStatusResponse
+    {
+        public readonly bool isOnline;
+        public readonly string friendDorbevioAccountGuid;
+
+        /// <summary>
+        /// The argument is stored in friendDorbevioAccountGuid.
+        /// </summary>
+        public GetFriendOnlineStatusResponse(bool isOnline, string friendFriendDorbevioGuid)
+        {
+            this.isOnline = isOnline;
+            this.friendDorbevioAccountGuid = friendFriendDorbevioGuid;
+        }
+    }
+}

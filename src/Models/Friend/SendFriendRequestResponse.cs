@@ -1,0 +1,10 @@
+namespace ClientNetworking.Models.Friend
+{
+    /// <summary>
+    /// Carries only a message string from the server.
+    /// </summary>
+    public class SendFriendRequestResponse
+    {
+        public string message;
+    }
+}

@@ -1,0 +1,11 @@
+using ClientNetworking.Models.Friend;
+
+namespace ClientNetworking.Models.Friend
+{
+    /// <summary>
+    /// Empty on purpose: success carries no data beyond the call returning.
+    /// </summary>
+    public class UnblockUserResponse
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using ClientNetworking.Util;
+
+namespace ClientNetworking.Models.Inventory
+{
+    public class GetProgressionsResponse
+    {
+        /// <summary>
+        /// One GetProgressionResponse per progression returned.
+        /// </summary>
+        public List<GetProgressionResponse> ProgressionResponses;
+
+        public override string ToString()
+        {
+            var str = "ProgresionResponses: " + Utils.DumpList(ProgressionResponses);
+            return str;
+        }
+    }
+}
