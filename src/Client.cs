@@ -25,6 +25,11 @@ using ClientNetworking.Socket;
 using ClientNetworking.Stomp;
 using ClientNetworking.Util;
 using static ClientNetworking.Util.Utils;
+using Commands = ClientNetworking.Socket.Commands;
+using VerifyCouponsRequest = ClientNetworking.Models.Commerce.Coupon.VerifyCouponsRequest;
+using VerifyCouponsResponse = ClientNetworking.Models.Commerce.Coupon.VerifyCouponsResponse;
+using RedeemCouponsRequest = ClientNetworking.Models.Commerce.Coupon.RedeemCouponsRequest;
+using RedeemCouponsResponse = ClientNetworking.Models.Commerce.Coupon.RedeemCouponsResponse;
 
 namespace ClientNetworking
 {
@@ -74,7 +79,7 @@ namespace ClientNetworking
         private readonly WebsocketPersistent _wsPersistentState;
 
         private readonly CountersBuffer _counters;
-        private readonly Timer _counterMetricsEmitTimer;
+        private readonly System.Timers.Timer _counterMetricsEmitTimer;
 
         private readonly string _userAgentString;
         private readonly Dictionary<string, string> _sessionFields;
@@ -1174,7 +1179,7 @@ namespace ClientNetworking
             // seconds, so 30 gives 30000 ms.
             if (builder.EmitMetricsIntervalSec > 0)
             {
-                _counterMetricsEmitTimer = new Timer
+                _counterMetricsEmitTimer = new System.Timers.Timer
                 {
                     Interval = 1000 * builder.EmitMetricsIntervalSec,
                     AutoReset = true

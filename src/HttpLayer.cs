@@ -54,6 +54,19 @@ namespace ClientNetworking
         public int MaxConcurrentRequests = 5;
     }
 
+    public class WebSocketSettings
+    {
+        /// <summary>
+        /// ConnectAttemptTimeout limits one open; ReconnectTimeout limits the whole retry loop.
+        /// The monitor checks the socket every 5 s, so the heartbeat values sit above that.
+        /// </summary>
+        public TimeSpan ConnectAttemptTimeout = TimeSpan.FromSeconds(10);
+        public TimeSpan ReconnectTimeout = TimeSpan.FromSeconds(60);
+        public TimeSpan HeartbeatTimeout = TimeSpan.FromSeconds(20);
+        public TimeSpan InactivityHeartbeat = TimeSpan.FromSeconds(10);
+        public bool StifleHeartbeat = false;
+    }
+
     internal class HttpLayer
     {
         private readonly IClientLogger _logger;       

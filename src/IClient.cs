@@ -19,6 +19,10 @@ using ClientNetworking.Models.Query;
 using ClientNetworking.Models.Routing;
 using ClientNetworking.Models.User;
 using ClientNetworking.Models.WebSocket;
+using VerifyCouponsRequest = ClientNetworking.Models.Commerce.Coupon.VerifyCouponsRequest;
+using VerifyCouponsResponse = ClientNetworking.Models.Commerce.Coupon.VerifyCouponsResponse;
+using RedeemCouponsRequest = ClientNetworking.Models.Commerce.Coupon.RedeemCouponsRequest;
+using RedeemCouponsResponse = ClientNetworking.Models.Commerce.Coupon.RedeemCouponsResponse;
 
 namespace ClientNetworking
 {

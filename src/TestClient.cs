@@ -16,7 +16,7 @@ namespace ClientNetworking
         /// </summary>
         public async Task ForceReconnectAsync(int reconnectDelayMillis)
         {
-            await _ws.CloseAsync(gracefully: false);
+            await _ws.CloseAsync(sendDisconnectFrame: false);
             await Task.Delay(reconnectDelayMillis);
             await _ws.OpenAsync();
         }

@@ -13,6 +13,7 @@ using ClientNetworking.Models.WebSocket;
 using ClientNetworking.Socket;
 using ClientNetworking.Stomp;
 using ClientNetworking.Util;
+using Commands = ClientNetworking.Socket.Commands;
 
 namespace ClientNetworking
 {

@@ -7,6 +7,11 @@ using PlayerCollection = ClientNetworking.Models.Commerce.PlayerCollection;
 using PlayerCurrency = ClientNetworking.Models.Commerce.PlayerCurrency;
 using PlayerItem = ClientNetworking.Models.Commerce.PlayerItem;
 using VerifyCouponsRequest = ClientNetworking.Models.Commerce.Coupon.VerifyCouponsRequest;
+using CouponRedeemData = ClientNetworking.Models.Commerce.Coupon.CouponRedeemData;
+using CouponStatusData = ClientNetworking.Models.Commerce.Coupon.CouponStatusData;
+using RedeemCouponsRequest = ClientNetworking.Models.Commerce.Coupon.RedeemCouponsRequest;
+using RedeemCouponsResponse = ClientNetworking.Models.Commerce.Coupon.RedeemCouponsResponse;
+using VerifyCouponsResponse = ClientNetworking.Models.Commerce.Coupon.VerifyCouponsResponse;
 
 namespace ClientNetworking.Flatbuffers
 {

@@ -7,7 +7,7 @@ namespace ClientNetworking.Flatbuffers
     /// </summary>
     internal static class Counters
     {
-        internal static void EncodeCounters(FlatBufferBuilder builder, global::Client.Counters request)
+        internal static void EncodeCounters(FlatBufferBuilder builder, global::ClientNetworking.Client.Counters request)
         {
             var gameIdOffset = builder.CreateString(request.gameId);
             var deviceTypeOffset = builder.CreateString(request.deviceType);

@@ -18,6 +18,8 @@ using Google.FlatBuffers;
 using System;
 using System.Collections.Generic;
 using FlatClientErrors = com.daldedor.studio.contracts.client_errors;
+using VerifyCouponsResponse = ClientNetworking.Models.Commerce.Coupon.VerifyCouponsResponse;
+using RedeemCouponsResponse = ClientNetworking.Models.Commerce.Coupon.RedeemCouponsResponse;
 
 namespace ClientNetworking.Flatbuffers
 {

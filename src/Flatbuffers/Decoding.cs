@@ -16,7 +16,7 @@ namespace ClientNetworking.Flatbuffers
         /// Builds a list of exactly count items, one per vector element, in vector order.
         /// </summary>
         internal static List<TOutput> ConvertList<TInput, TOutput>(
-            int count,
+            this int count,
             Accessor<TInput> access,
             Func<TInput, TOutput> transform)
             where TInput : struct
@@ -39,7 +39,7 @@ namespace ClientNetworking.Flatbuffers
         /// Null strings returned by the accessor are kept in the list as they are.
         /// </summary>
         internal static List<string> ConvertStringList(
-            int count,
+            this int count,
             StringAccessor access)
         {
             var list = new List<string>();
@@ -55,7 +55,7 @@ namespace ClientNetworking.Flatbuffers
         /// Turns a vector of key/value pairs into a dictionary.
         /// </summary>
         internal static Dictionary<string, string> ConvertMapStringString(
-            int count,
+            this int count,
             Accessor<StringPair> access)
         {
             var dict = new Dictionary<string, string>();

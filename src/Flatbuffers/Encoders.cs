@@ -18,6 +18,8 @@ using ClientNetworking.Util;
 using Google.FlatBuffers;
 using System;
 using System.Collections.Generic;
+using VerifyCouponsRequest = ClientNetworking.Models.Commerce.Coupon.VerifyCouponsRequest;
+using RedeemCouponsRequest = ClientNetworking.Models.Commerce.Coupon.RedeemCouponsRequest;
 
 namespace ClientNetworking.Flatbuffers
 {
