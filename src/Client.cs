@@ -304,6 +304,7 @@ namespace ClientNetworking
         {
             public readonly string gameId;
             public readonly string deviceType;
+            [Newtonsoft.Json.JsonProperty("metrics")]
             public readonly Counter[] counters;
 
             public Counters(string gameId, string deviceType, Counter[] counters)
