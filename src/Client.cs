@@ -1204,7 +1204,7 @@ namespace ClientNetworking
         /// </summary>
         public async Task ConnectAsync(ConnectedHandler connectionCallback, ConnectionErrorHandler failure)
         {
-            Logger.Log("Attempting Connection with " + AccountId);
+            Logger.Log("Attempting Connection with " + _tokenHolder.Jwt?.AccountId);
             _wsPersistentState.OutgoingMessageQueue.Clear();
             _wsPersistentState.NextOutboundMessageSequenceNumber = 1;
             _wsPersistentState.SessionReconnectNumber = 0;

@@ -12,5 +12,6 @@ namespace StandInBackend
         public readonly List<SessionStart> SessionStarts = new();
         public readonly List<string> SessionUpdates = new();
         public SocketSession Socket;
+        public bool HoldReceipts;
     }
 }

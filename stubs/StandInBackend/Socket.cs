@@ -148,7 +148,7 @@ namespace StandInBackend
                 default:
                     return;
             }
-            if (headers.TryGetValue("receipt", out var receipt)) session.SendFrame($"RECEIPT\nreceipt-id:{receipt}\n\n");
+            if (headers.TryGetValue("receipt", out var receipt) && !session.Account.HoldReceipts) session.SendFrame($"RECEIPT\nreceipt-id:{receipt}\n\n");
             if (headers.TryGetValue("content-type", out var type)) session.Json = type.StartsWith("application/json");
             var pay = headers.GetValueOrDefault("pay") ?? "";
             if (!_socketRules.TryGetValue(pay, out var rule))
@@ -179,7 +179,8 @@ namespace StandInBackend
             return -1;
         }
 
-        /// <summary>Controls of the socket: push a server message (its model in JSON) or close with a code.</summary>
+        /// <summary>Controls of the socket: push a server message (its model in JSON), close with a code, hold back
+        /// receipts, send a raw frame.</summary>
         private object SocketControl(string name, JObject body)
         {
             var account = Named(body);
@@ -192,6 +193,12 @@ namespace StandInBackend
                     return new { };
                 case "close":
                     account.Socket?.Close((int)body["code"]);
+                    return new { };
+                case "receipts":
+                    account.HoldReceipts = (bool)body["hold"];
+                    return new { };
+                case "frame":
+                    account.Socket?.SendFrame((string)body["frame"]);
                     return new { };
                 default:
                     throw new ArgumentException("unknown control " + name);

@@ -7,6 +7,7 @@ using ClientNetworking.Models;
 using ClientNetworking.Models.Account;
 using ClientNetworking.Models.Routing;
 using ClientNetworking.Models.User;
+using ClientNetworking.Models.WebSocket;
 using Google.FlatBuffers;
 using C = com.daldedor.studio.contracts;
 
@@ -79,6 +80,27 @@ namespace StandInBackend
                 var t = C.client_user.EmitMetricsRequest.GetRootAsEmitMetricsRequest(bb);
                 return new EmitMetricsRequest(t.GameId, t.DeviceType, List(t.MetricsLength, t.Metrics, m => new CounterMetric(m.Name, m.Info, m.Timestamp)).ToArray());
             });
+            R(bb => new HeartbeatPayload(C.client_websocket.HeartbeatPayload.GetRootAsHeartbeatPayload(bb).TimeSent));
+            W<HeartbeatPayload>((b, r) => C.client_websocket.HeartbeatPayload.CreateHeartbeatPayload(b, r.timeSent).Value);
+            R(bb =>
+            {
+                var t = C.client_websocket.PingPayload.GetRootAsPingPayload(bb);
+                return new PingPayload(t.Message, t.TimeSent);
+            });
+            W<PingPayload>((b, r) => C.client_websocket.PingPayload.CreatePingPayload(b, b.S(r.message), r.timeSent).Value);
+            R(bb =>
+            {
+                var t = C.client_websocket.SessionStart.GetRootAsSessionStart(bb);
+                var start = new SessionStart(t.AccountData);
+                for (var i = 0; i < t.FieldsLength; i++) start.WithField(t.Fields(i).Value.Name, t.Fields(i).Value.Value);
+                return start;
+            });
+            R(bb => new SessionUpdatePayload(C.client_websocket.SessionUpdatePayload.GetRootAsSessionUpdatePayload(bb).Token));
+            W<SessionUpdatePayload>((b, r) => C.client_websocket.SessionUpdatePayload.CreateSessionUpdatePayload(b, b.S(r.Token)).Value);
+            W<ErrorMessage>((b, r) => C.client_errors.ErrorMessage.CreateErrorMessage(b, r.txid, r.errorCode, b.S(r.message)).Value);
+            W<GlobalMessage>((b, r) => C.client_websocket.GlobalMessage.CreateGlobalMessage(b, b.S(r.messageType), b.S(r.payload)).Value);
+            W<ConfigDocNotification>((b, r) => C.client_config.ConfigDocNotification.CreateConfigDocNotification(b, C.client_config.ConfigDocNotification.CreateDocsVector(b,
+                b.Tables(r.docs, (b2, d) => C.client_config.ConfigDocNotificationData.CreateConfigDocNotificationData(b2, b2.S(d.ConfigDocId), b2.S(d.ContentHash), d.PublishedAt)))).Value);
             W<TokenResponse>((b, r) => C.client_account.TokenResponse.CreateTokenResponse(b, b.S(r.AccessToken), b.S(r.AccountData)).Value);
             W<QueryRouteResponse>((b, r) => C.client_routing.QueryRouteResponse.CreateQueryRouteResponse(b,
                 b.S(r.host), b.S(r.serviceGroup), b.S(r.apiEndpoint), b.S(r.socketEndpoint), b.S(r.region)).Value);

@@ -8,8 +8,8 @@ namespace ClientNetworking.Models.WebSocket
 
         public HeartbeatPayload()
         {
-            // Ticks count 100-ns units of local time, not Unix milliseconds.
-            this.timeSent = DateTime.Now.Ticks;
+            // Epoch milliseconds, as every reader of timeSent takes it.
+            this.timeSent = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         }
 
         public HeartbeatPayload(long timeSent)

@@ -10,10 +10,11 @@ namespace ClientNetworking.Models.WebSocket
         public PingPayload(string message)
         {
             this.message = message;
-            // Ticks count 100-ns units of local time, not Unix milliseconds.
-            this.timeSent = DateTime.Now.Ticks;
+            // Epoch milliseconds, as every reader of timeSent takes it.
+            this.timeSent = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         }
 
+        [Newtonsoft.Json.JsonConstructor]
         public PingPayload(string message, long timeSent)
         {
             this.message = message;
