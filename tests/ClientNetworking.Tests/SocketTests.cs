@@ -292,4 +292,10 @@ public class SocketTests : IClassFixture<StandIn>
         await StandIn.Until(() => global != null, "the JSON global message");
         Assert.Equal("pushed", global.payload);
     }
+
+    [Fact]
+    public async Task TheExampleRunsToItsEnd()
+    {
+        Assert.Equal(0, await Example.Program.Main(new[] { _standIn.Url }));
+    }
 }
