@@ -29,5 +29,7 @@ namespace StandInBackend
         public TCGOMigrationStatus MigrationStatus = TCGOMigrationStatus.NOT_MIGRATED;
         public readonly List<string> MigrationInvoices = new();
         public readonly Dictionary<string, (byte[] data, long version)> UserData = new();
+        public readonly Dictionary<string, string> Friends = new();
+        public readonly HashSet<string> Blocked = new();
     }
 }
