@@ -863,10 +863,12 @@ namespace ClientNetworking
 					return Task.FromResult<bool>(true);
 				}
 				this._lastActivityTime = Utils.CurrentTimeMS();
-				this._connectTask = new TaskCompletionSource<bool>();
+				// Kept in a local: the thread clears the field once it has connected, which can be
+				// before Start returns.
+				TaskCompletionSource<bool> connectTask = this._connectTask = new TaskCompletionSource<bool>();
 				this._persistent.AddEvent("[Monitor::Start] thread.Start", null);
 				this._monitorThread.Start();
-				return this._connectTask.Task;
+				return connectTask.Task;
 			}
 
 			public void Stop()

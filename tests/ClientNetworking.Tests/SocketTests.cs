@@ -26,7 +26,7 @@ public class SocketTests : IClassFixture<StandIn>
         ErrorResponse error = null;
         var connected = false;
         await client.ConnectAsync(_ => connected = true, (_, e) => error = e);
-        Assert.True(error == null, error?.ToString());
+        Assert.True(error == null, error + " " + error?.networkException);
         Assert.True(connected);
     }
 
@@ -211,16 +211,19 @@ public class SocketTests : IClassFixture<StandIn>
     {
         var (client, _) = await Connected();
         var pings = Pings(client);
-        await StandIn.Until(() => client.CurrentServerTime != null, "server time");
+        int[] Seqs(string pattern) => Events(client).Select(e => Regex.Match(e, pattern + @" seq<(\d+)>")).Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+        await StandIn.Until(() => Events(client).Any(e => e.EndsWith("[Wrapper::SendHeartbeat]")), "the first heartbeat");
+        client.SendPing("all sent before are receipted once this is");
+        await StandIn.Until(() => Seqs(@"\[dispose\]").Contains(Seqs(@"SendCommand\]").Max()), "an empty queue");
         await _standIn.Control("receipts", new { account = client.AccountId, hold = true });
         client.SendPing("a");
         client.SendPing("b");
-        await StandIn.Until(() => pings.Count == 2, "two pongs");
-        var seqs = Events(client).Select(e => Regex.Match(e, @"SendCommand\] seq<(\d+)>")).Where(m => m.Success).Take(2).Select(m => int.Parse(m.Groups[1].Value)).Reverse().ToArray();
+        await StandIn.Until(() => pings.Count == 3, "two pongs");
+        var seqs = Seqs(@"SendCommand\]").Take(2).Reverse().ToArray();
 
         Task Receipt(int id) => _standIn.Control("frame", new { account = client.AccountId, frame = $"RECEIPT\nreceipt-id:{id}\n\n" });
         await Receipt(seqs[1]);
-        await StandIn.Until(() => pings.Count == 4, "both pings resent");
+        await StandIn.Until(() => pings.Count == 5, "both pings resent");
         await Receipt(seqs[0]);
         await Receipt(seqs[0]);
         await Receipt(seqs[1]);

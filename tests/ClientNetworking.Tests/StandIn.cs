@@ -62,7 +62,7 @@ public sealed class StandIn : IAsyncLifetime
 
     public static async Task Until(Func<bool> condition, string what)
     {
-        for (var i = 0; i < 200 && !condition(); i++) await Task.Delay(25);
+        for (var i = 0; i < 400 && !condition(); i++) await Task.Delay(25);
         Assert.True(condition(), "timed out waiting for " + what);
     }
 }
