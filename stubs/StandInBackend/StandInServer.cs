@@ -103,12 +103,12 @@ namespace StandInBackend
             await http.Request.Body.CopyToAsync(body);
             if (path.StartsWith("stand-in/"))
             {
-                object result;
-                lock (_sync) result = Control(path.Substring(9), JObject.Parse(body.Length == 0 ? "{}" : Encoding.UTF8.GetString(body.ToArray())));
+                byte[] result;
+                lock (_sync) result = Encode(true, Control(path.Substring(9), JObject.Parse(body.Length == 0 ? "{}" : Encoding.UTF8.GetString(body.ToArray()))));
                 await WriteAsync(http, 200, true, result);
                 return;
             }
-            object reply;
+            byte[] reply;
             var status = 200;
             try
             {
@@ -122,7 +122,7 @@ namespace StandInBackend
                     if (!_routes.TryGetValue(path, out var route)) throw new Fail(404, ErrorCodes.ResourceNotFound, "no endpoint " + path);
                     var call = new Call { Http = http, Json = json, Body = body.ToArray() };
                     if (route.auth) Authorize(call);
-                    reply = route.handle(call);
+                    reply = Encode(json, route.handle(call));
                     if (call.Account?.PendingToken != null)
                     {
                         http.Response.Headers["X-JWT-UPDATE"] = call.Account.PendingToken;
@@ -133,19 +133,23 @@ namespace StandInBackend
             catch (Fail f)
             {
                 status = f.Status;
-                reply = new ErrorResponse(f.Code, f.Message);
+                reply = Encode(json, new ErrorResponse(f.Code, f.Message));
             }
             await WriteAsync(http, status, json, reply);
         }
 
         private static bool IsJson(string mediaType) => mediaType != null && mediaType.StartsWith("application/json");
 
-        private static async Task WriteAsync(HttpContext http, int status, bool json, object reply)
+        /// <summary>Encodes a reply while the state it may share is still locked; null stays null (an empty 200).</summary>
+        private static byte[] Encode(bool json, object reply) =>
+            reply == null ? null : json ? Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(reply)) : Wire.Write(reply);
+
+        private static async Task WriteAsync(HttpContext http, int status, bool json, byte[] reply)
         {
             http.Response.StatusCode = status;
             if (reply == null) return;
             http.Response.ContentType = json ? "application/json" : "application/octet-stream";
-            await http.Response.Body.WriteAsync(json ? Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(reply)) : Wire.Write(reply));
+            await http.Response.Body.WriteAsync(reply);
         }
 
         private void Authorize(Call call)
