@@ -173,9 +173,7 @@ namespace StandInBackend
         private object ServiceControl(string name, JObject body)
         {
             if (name != "grant") return SocketControl(name, body);
-            var account = Named(body);
-            account.Wallet[(string)body["currency"]] = account.Wallet.GetValueOrDefault((string)body["currency"]) + (long)body["amount"];
-            account.WalletVersion++;
+            Credit(Named(body), new Dictionary<string, long> { [(string)body["currency"]] = (long)body["amount"] });
             return new { };
         }
 
@@ -230,8 +228,7 @@ namespace StandInBackend
             result.redemptionSuccessful = true;
             result.totalRedeemed = 1;
             foreach (var item in coupon.items) Grant(account, item.hi, item.lo, item.count);
-            foreach (var currency in coupon.currency) account.Wallet[currency.Key] = account.Wallet.GetValueOrDefault(currency.Key) + currency.Value;
-            account.WalletVersion += coupon.currency.Count > 0 ? 1 : 0;
+            Credit(account, coupon.currency);
             result.grantedItems = coupon.items.Select(i => new PlayerItem(i.hi, i.lo, i.count)).ToList();
             result.grantedCurrency = coupon.currency.Select(c => new PlayerCurrency(c.Key, c.Value)).ToList();
             return result;
@@ -244,6 +241,13 @@ namespace StandInBackend
             else held.count += count;
             account.InventoryVersion++;
             account.Acquired.TryAdd(hi + ":" + lo, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+        }
+
+        /// <summary>Adds currency to the wallet; the wallet's version goes up once for the whole credit.</summary>
+        private static void Credit(Account account, Dictionary<string, long> amounts)
+        {
+            foreach (var amount in amounts) account.Wallet[amount.Key] = account.Wallet.GetValueOrDefault(amount.Key) + amount.Value;
+            if (amounts.Count > 0) account.WalletVersion++;
         }
 
         private static GetCollectionResponse Collection(Account account, string id) =>
@@ -266,8 +270,7 @@ namespace StandInBackend
                 var id = item.itemId.Split(':');
                 Grant(account, long.Parse(id[0]), long.Parse(id[1]), item.quantity);
             }
-            foreach (var currency in _data.migration.currency) account.Wallet[currency.currencyName] = account.Wallet.GetValueOrDefault(currency.currencyName) + currency.quantity;
-            account.WalletVersion++;
+            Credit(account, _data.migration.currency.ToDictionary(c => c.currencyName, c => c.quantity));
             account.MigrationStatus = TCGOMigrationStatus.MIGRATED;
             account.MigrationInvoices.Add(NextId("invoice"));
             _invoices[account.MigrationInvoices[0]] = PurchaseStatus.PAID.ToString();
