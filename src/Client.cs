@@ -1277,7 +1277,7 @@ namespace ClientNetworking
         /// </summary>
         public Task DisconnectAsync()
         {
-            Logger.Log("Closing connection for " + AccountId);
+            Logger.Log("Closing connection for " + _tokenHolder.Jwt?.AccountId);
             if (_ws == null) return Task.CompletedTask;
             var closing = _ws;
             _ws = null;

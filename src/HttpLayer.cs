@@ -172,7 +172,7 @@ namespace ClientNetworking
                         }
                     }
                 }
-            } catch (Exception e)
+            } catch (Exception e) when (!(e is ServiceErrorException))
             {
                 _logger.Error($"Uncaught exception in API request: '{e}'");
                 _handleError.HandleOrThrow(failure, new HttpResponseMessage(HttpStatusCode.BadRequest), new ErrorResponse(ErrorCodes.UnknownClientSideError, e.Message, e));

@@ -57,7 +57,7 @@ namespace StandInBackend
             SocketRule<SessionUpdatePayload>((s, update) => s.Account.SessionUpdates.Add(update.Token));
         }
 
-        private void PushToSocket(Account account, object message) => account.Socket?.Send(message);
+        private void PushToSocket(Account account, object message) => account?.Socket?.Send(message);
 
         private async Task AcceptSocketAsync(HttpContext http)
         {

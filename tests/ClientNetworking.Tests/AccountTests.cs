@@ -150,6 +150,8 @@ public class AccountTests : IClassFixture<StandIn>
         await using var standIn = await StandInServer.StartAsync();
         var fixture = new StandIn { Server = standIn };
         var client = await fixture.Registered();
+        var thrown = await Assert.ThrowsAsync<ServiceErrorException>(() => client.GetConfigDocumentAsync("no-such-doc", null));
+        Assert.Equal((System.Net.HttpStatusCode.NotFound, ErrorCodes.ConfigDocumentNotFound), (thrown.StatusCode, thrown.ErrorResponse.FirstError.code));
 
         await fixture.Control("unavailable", new { count = 2 });
         await StandIn.Ok<TokenResponse>((s, f) => client.RefreshAsync(s, f));

@@ -103,6 +103,7 @@ public class SocketTests : IClassFixture<StandIn>
         other.Dispose();
         Assert.Equal(NetworkStatus.Closed, other.Status);
         Assert.False(other.IsConnected);
+        _standIn.Builder().Build().Dispose();
     }
 
     [Fact]
