@@ -13,20 +13,6 @@ using ClientNetworking.Models.Profile;
 
 namespace StandInBackend
 {
-    /// <summary>The stand-in's own form of the library's PlayerMessage, whose timers it can't set.</summary>
-    public class PlayerMessage
-    {
-        public string gameId;
-        public byte[] message;
-        public List<GameTimer> timers;
-
-        public class GameTimer
-        {
-            public string tag;
-            public int durationMilliseconds;
-        }
-    }
-
     public sealed partial class StandInServer
     {
         private const int TurnMilliseconds = 30000;
@@ -178,7 +164,7 @@ namespace StandInBackend
                 var message = new PlayerMessage
                 {
                     gameId = request.gameId, message = request.message,
-                    timers = new List<PlayerMessage.GameTimer> { new PlayerMessage.GameTimer { tag = "turn", durationMilliseconds = TurnMilliseconds } },
+                    timers = new List<GameTimer> { new GameTimer { tag = "turn", durationMilliseconds = TurnMilliseconds } },
                 };
                 foreach (var player in _games.GetValueOrDefault(request.gameId ?? "", new List<Account>())) PushToSocket(player, message);
             });

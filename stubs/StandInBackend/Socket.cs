@@ -188,8 +188,7 @@ namespace StandInBackend
             {
                 case "push":
                     var pay = (string)body["pay"];
-                    var type = typeof(SocketSession).Assembly.GetType("StandInBackend." + pay)
-                        ?? typeof(ErrorResponse).Assembly.GetTypes().First(t => t.Name == pay && t.Namespace.StartsWith("ClientNetworking.Models"));
+                    var type = typeof(ErrorResponse).Assembly.GetTypes().First(t => t.Name == pay && t.Namespace.StartsWith("ClientNetworking.Models"));
                     PushToSocket(account, body["body"].ToObject(type));
                     return new { };
                 case "close":

@@ -9,32 +9,28 @@ namespace StandInBackend
     {
         public StandInStage(string baseUrl)
         {
-            GlobalRoute = new StandInRoute(true, baseUrl.TrimEnd('/'), null, null, null);
+            GlobalRoute = new StandInGlobalRoute(baseUrl.TrimEnd('/'));
         }
 
         public string Name => "stand-in";
         public IRoute GlobalRoute { get; }
 
-        public IRoute RouteForResponse(QueryRouteResponse routes) =>
-            new StandInRoute(false, routes.apiEndpoint, new Uri(routes.socketEndpoint), routes.region, routes.serviceGroup);
+        public IRoute RouteForResponse(QueryRouteResponse routes) => new ProvidedRoute(routes);
 
-        private class StandInRoute : IRoute
+        /// <summary>The library's global routes are https only; the stand-in listens on plain http.</summary>
+        private class StandInGlobalRoute : IRoute
         {
             private readonly string _apiPrefix;
 
-            public StandInRoute(bool isGlobal, string apiPrefix, Uri websocketUrl, string region, string serviceGroup)
+            public StandInGlobalRoute(string apiPrefix)
             {
-                IsGlobal = isGlobal;
                 _apiPrefix = apiPrefix;
-                WebsocketUrl = websocketUrl;
-                Region = region;
-                ServiceGroup = serviceGroup;
             }
 
-            public bool IsGlobal { get; }
-            public string Region { get; }
+            public bool IsGlobal => true;
+            public string Region => null;
             public string ServiceGroup { get; private set; }
-            public Uri WebsocketUrl { get; }
+            public Uri WebsocketUrl => null;
             public Uri ApiUrl(string api) => new Uri(_apiPrefix + api);
             public void SetServiceGroup(string serviceGroup) => ServiceGroup = serviceGroup;
         }
