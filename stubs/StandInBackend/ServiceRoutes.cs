@@ -153,8 +153,9 @@ namespace StandInBackend
             {
                 var request = call.Read<ReadScoresByRange>();
                 var rank = Entry(request).Rank;
-                var entries = Scores(request.Leaderboard).Where(e => Math.Abs(e.Rank - rank) <= request.Range).ToList();
-                return new LeaderboardEntries(request.Leaderboard, entries, (int)entries[0].Rank - 1, entries.Count, Scores(request.Leaderboard).Count);
+                var all = Scores(request.Leaderboard);
+                var entries = all.Where(e => Math.Abs(e.Rank - rank) <= request.Range).ToList();
+                return new LeaderboardEntries(request.Leaderboard, entries, (int)entries[0].Rank - 1, entries.Count, all.Count);
             });
             Route(leaderboards + "readArchivedScore", call => Entry(call.Read<ReadScoresByRange>()));
 
@@ -192,8 +193,7 @@ namespace StandInBackend
             var paid = invalid.Count == 0 && cost.All(c => account.Wallet.GetValueOrDefault(c.Key) >= c.Value);
             if (paid)
             {
-                foreach (var c in cost) account.Wallet[c.Key] -= c.Value;
-                if (cost.Count > 0) account.WalletVersion++;
+                Credit(account, cost.ToDictionary(c => c.Key, c => -c.Value));
                 foreach (var d in request.purchaseRequestDetails) account.PurchaseCounts[d.shopOfferingId] = account.PurchaseCounts.GetValueOrDefault(d.shopOfferingId) + d.quantity;
             }
             var status = paid ? PurchaseStatus.PAID : PurchaseStatus.DENIED;
@@ -243,7 +243,7 @@ namespace StandInBackend
             account.Acquired.TryAdd(hi + ":" + lo, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
         }
 
-        /// <summary>Adds currency to the wallet; the wallet's version goes up once for the whole credit.</summary>
+        /// <summary>Adds currency to the wallet (a negative amount pays); the wallet's version goes up once for the whole credit.</summary>
         private static void Credit(Account account, Dictionary<string, long> amounts)
         {
             foreach (var amount in amounts) account.Wallet[amount.Key] = account.Wallet.GetValueOrDefault(amount.Key) + amount.Value;
