@@ -415,7 +415,7 @@ namespace ClientNetworking
                         {
                             break;
                         }
-                        batch.Push(counter);
+                        batch.Push(new Counter(counter.name, counter.info, counter.timestamp));
                     }
                     // Second pass runs from the end of the ring back to the write index. This
                     // covers the older entries when the ring has wrapped.
@@ -426,7 +426,7 @@ namespace ClientNetworking
                         {
                             break;
                         }
-                        batch.Push(counter);
+                        batch.Push(new Counter(counter.name, counter.info, counter.timestamp));
                     }
                     // Anything still counted here was not found because the walk hit a slot that
                     // had never been filled. That is reported as its own counter instead of being
@@ -1046,7 +1046,8 @@ namespace ClientNetworking
         /// <summary>
         /// Enqueues the query, then tries to start whatever is at the head. If another query is
         /// already running, TryInitiateQuery on it is a no-op. The returned task completes when
-        /// this query's callback has run, whether it succeeded or failed.
+        /// this query's callback has run, whether it succeeded or failed; a failure with no
+        /// handler faults it.
         /// </summary>
         private Task DoSequentialQueries(string queryId, byte[] gameContext,
             ResponseHandler<QueryResponse> success,
@@ -1499,7 +1500,10 @@ namespace ClientNetworking
                 {
                     try
                     {
-                        originalOnFailure(sdk, response, err);
+                        // Without a handler the error fails this query's task, as the direct call
+                        // would throw it.
+                        if (originalOnFailure == null) TrySetException(new ServiceErrorException(response.StatusCode, err));
+                        else originalOnFailure(sdk, response, err);
                     }
                     catch (Exception e)
                     {

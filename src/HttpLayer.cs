@@ -129,6 +129,8 @@ namespace ClientNetworking
 
         private async Task<TResponse> MakeApiCallAsync<TResponse>(Uri requestUrl, object payload, ErrorHandler failure = null) where TResponse : class
         {
+            // Set once the handler has the error, so a handler that throws is not called again below.
+            bool reported = false;
             try
             {
                 // The payload is serialized once and the same buffer is resent on every retry.
@@ -166,13 +168,14 @@ namespace ClientNetworking
                             else
                             {
                                 // A missing HTTP response (network error) is reported as 400.
+                                reported = true;
                                 _handleError.HandleOrThrow(failure, response.HttpResponse ?? new HttpResponseMessage(HttpStatusCode.BadRequest), response.Error);
                                 return null;
                             }
                         }
                     }
                 }
-            } catch (Exception e) when (!(e is ServiceErrorException))
+            } catch (Exception e) when (!reported)
             {
                 _logger.Error($"Uncaught exception in API request: '{e}'");
                 _handleError.HandleOrThrow(failure, new HttpResponseMessage(HttpStatusCode.BadRequest), new ErrorResponse(ErrorCodes.UnknownClientSideError, e.Message, e));
@@ -186,7 +189,7 @@ namespace ClientNetworking
             using (ReusableBuffer receiveBuffer = BufferPool.GetBuffer())
             {
                 string responseMediaType;
-                HttpResponseMessage response;
+                HttpResponseMessage response = null;
                 try
                 {
                     var request = new HttpRequestMessage(HttpMethod.Post, requestUrl);
@@ -219,6 +222,7 @@ namespace ClientNetworking
                 }
                 catch (Exception ex)
                 {
+                    response?.Dispose();
                     _logger.Error($"Network exception: {ex.Message}");
                     if (ex.InnerException != null)
                     {
@@ -314,6 +318,7 @@ namespace ClientNetworking
 
             ArraySegment<byte> segment = payloadBuffer.ContentSegment;
             HttpContent content = new ByteArrayContent(segment.Array, segment.Offset, segment.Count);
+            content.Headers.ContentType = mediaType;
             return content;
         }
 

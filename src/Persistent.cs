@@ -80,12 +80,10 @@ namespace ClientNetworking
 					ent = _buffer[_bufferIdx];
 					// Wraps around, so with 256 slots the 257th event overwrites the first.
 					_bufferIdx = (_bufferIdx + 1) % _buffer.Length;
+					// Written under the lock, so a dump never sees a slot half-written.
+					ent.Text = str;
+					ent.Timestamp = Utils.CurrentTimeMS();
 				}
-
-				// Written outside the lock, so a dump running at the same time may see a slot with
-				// only one field updated.
-				ent.Text = str;
-				ent.Timestamp = Utils.CurrentTimeMS();
 			}
 
 			/// <summary>

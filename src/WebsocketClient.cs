@@ -56,8 +56,10 @@ namespace ClientNetworking
 			try
 			{
 				// A closed ClientWebSocket cannot be reconnected, so every open builds a fresh
-				// instance.
+				// instance and disposes the previous one.
+				_socket?.Dispose();
 				_socket = new ClientWebSocket();
+				_clientClosed = false;
 
 				if (_customHeaders != null)
 				{
@@ -73,6 +75,7 @@ namespace ClientNetworking
 
 				_socket.ConnectAsync(_uri, tokenSource.Token).ContinueWith(result =>
 				{
+					tokenSource.Dispose();
 					if (result.Status == TaskStatus.Faulted)
 					{
 						_persistent.AddEvent("[Socket::OpenAsync] exception in connectTask " + result.Exception.Message);
@@ -227,9 +230,8 @@ namespace ClientNetworking
 
 						if (result.MessageType == WebSocketMessageType.Text || result.MessageType == WebSocketMessageType.Binary)
 						{
-							// Checks only the last fragment's count, so a message whose final
-							// fragment is empty is not delivered.
-							if (result.Count > 0)
+							// An empty message, whatever its fragments, is not delivered.
+							if (buffer.Length > 0)
 							{
 								// Rewinding lets the handler read from the start of the message.
 								buffer.Rewind();
@@ -327,14 +329,12 @@ namespace ClientNetworking
 
 		public void DumpState()
 		{
-			// Throws when no custom headers were given or before any open started the receive
-			// thread.
-			var ch = String.Join(",", _customHeaders.Select(kv => kv.Key + " => " + kv.Value));
+			var ch = String.Join(",", _customHeaders?.Select(kv => kv.Key + " => " + kv.Value) ?? Enumerable.Empty<string>());
 			var dumpState =
 				"WebsocketClient state: [[" +
 				$"_uri: {_uri}, " +
 				$"_clientClosed: {_clientClosed}, " +
-				$"_receiveThread: [IsAlive({_receiveThread.IsAlive}), ThreadState{_receiveThread.ThreadState}], " +
+				$"_receiveThread: [IsAlive({_receiveThread?.IsAlive}), ThreadState{_receiveThread?.ThreadState}], " +
 				"_customHeaders: [" + ch + "] ]]";
 			LogWithTime(dumpState);
 		}

@@ -137,6 +137,9 @@ namespace ClientNetworking
 			long startTime = Utils.CurrentTimeMS();
 			int attempt = 0;
 			this._connected = false;
+			// _connected is only set once CONNECT and the resends are out, so SendCommand cannot
+			// send ahead of them.
+			bool opened = false;
 			Exception ex;
 			do
 			{
@@ -162,13 +165,13 @@ namespace ClientNetworking
 						Task<bool> task = this._websocket.OpenAsync(this._settings.ConnectAttemptTimeout);
 						task.Wait();
 						ex = task.Exception;
-						this._connected = task.Result;
+						opened = task.Result;
 					}
 					catch (Exception openException)
 					{
 						ex = openException;
 					}
-					if (this._connected)
+					if (opened)
 					{
 						break;
 					}
@@ -183,7 +186,7 @@ namespace ClientNetworking
 				}
 			}
 			while ((double)((long)Utils.CurrentTimeMS() - startTime) <= this._settings.ReconnectTimeout.TotalMilliseconds);
-			if (this._connected)
+			if (opened)
 			{
 				this._logger.Log("...connected.");
 				this._logger.Log("Sending CONNECT");
@@ -347,7 +350,11 @@ namespace ClientNetworking
 
 		private void OnReceiveHeartbeat(HeartbeatPayload heartbeatPayload)
 		{
-			// A heartbeat that failed to decode arrives here as null.
+			// A heartbeat that failed to decode arrives here as null and carries no server time.
+			if (heartbeatPayload == null)
+			{
+				return;
+			}
 			this._timestampInHeartbeat = heartbeatPayload.timeSent;
 			this._persistent.AddEvent(string.Format("[Wrapper::OnReceiveHeartbeat] {0}", this._timestampInHeartbeat), null);
 			// The stopwatch measures time since the last server timestamp. The current server time
@@ -392,6 +399,7 @@ namespace ClientNetworking
 				{
 					this._incrementMetric("net.ws.on.connect.resends", string.Format("TOTAL:{0}", resent));
 				}
+				this._connected = true;
 			}
 		}
 
@@ -866,6 +874,8 @@ namespace ClientNetworking
 				// Kept in a local: the thread clears the field once it has connected, which can be
 				// before Start returns.
 				TaskCompletionSource<bool> connectTask = this._connectTask = new TaskCompletionSource<bool>();
+				// Set before the thread starts, so an OpenAsync right after this one sees it running.
+				this._running = true;
 				this._persistent.AddEvent("[Monitor::Start] thread.Start", null);
 				this._monitorThread.Start();
 				return connectTask.Task;
@@ -904,11 +914,14 @@ namespace ClientNetworking
 				catch (Exception ex)
 				{
 					// The connect task is set from this thread, so OpenAsync callers see the
-					// result or failure of the first connect.
+					// result or failure of the first connect. The monitor stops running first, so
+					// a caller's next OpenAsync starts a new one.
+					this._running = false;
 					this._connectTask.SetException(Exceptions.Cleanup(ex));
 					this._connectTask = null;
 					return;
 				}
+				this._running = opened;
 				this._connectTask.SetResult(opened);
 				this._connectTask = null;
 				if (!opened)

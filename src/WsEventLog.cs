@@ -29,8 +29,7 @@ namespace ClientNetworking
         public void Add(String str)
         {
             WsEvent wsEvent = null;
-            // Only the slot claim and index advance are locked; the slot's fields are written
-            // after the lock is released.
+            // The slot is claimed and written under the lock, so Dump never sees it half-written.
             lock (_bufferLock)
             {
                 wsEvent = buffer[bufferIdx];
@@ -42,9 +41,9 @@ namespace ClientNetworking
                 {
                     bufferIdx = 0;
                 }
+                wsEvent.text = str;
+                wsEvent.timestamp = Util.Utils.CurrentTimeMS();
             }
-            wsEvent.text = str;
-            wsEvent.timestamp = Util.Utils.CurrentTimeMS();
         }
 
         /// <summary>

@@ -138,7 +138,9 @@ namespace ClientNetworking.Stomp
                 return null;  // End of body, nothing to do.
 
             int lineTerminatorStart = lineStart;
-            int nextLineStart = lineTerminatorStart;
+            // Without a terminator the line runs to the end of the array, and the next read
+            // starts there.
+            int nextLineStart = bytes.Length;
             while (lineTerminatorStart < bytes.Length)
             {
                 // CRLF, a bare CR and a bare LF all end a line.
@@ -162,8 +164,6 @@ namespace ClientNetworking.Stomp
                 lineTerminatorStart++;
             }
 
-            // When no terminator is found, nextLineStart stays at lineStart, so the stream does
-            // not move forward.
             buffer.StreamPosition = nextLineStart;           
             return Encoding.UTF8.GetString(bytes, lineStart, lineTerminatorStart - lineStart);
         }

@@ -25,7 +25,7 @@ namespace StandInBackend
         public Account Account;
         public bool Json;
         private int _receipt;
-        public readonly Channel<(byte[] frame, int closeCode)> Out = Channel.CreateUnbounded<(byte[], int)>();
+        public readonly Channel<(byte[] frame, int closeCode, bool more)> Out = Channel.CreateUnbounded<(byte[], int, bool)>();
 
         /// <summary>Queues a MESSAGE frame in the format of the frames this socket sent.</summary>
         public void Send(object message)
@@ -33,12 +33,17 @@ namespace StandInBackend
             var body = Json ? Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message)) : Wire.Write(message);
             var headers = $"MESSAGE\npay:{message.GetType().Name}\ncontent-type:{(Json ? "application/json" : "application/octet-stream")}\n"
                 + $"content-length:{body.Length}\nreceipt:{Interlocked.Increment(ref _receipt)}\n\n";
-            Out.Writer.TryWrite((Encoding.UTF8.GetBytes(headers).Concat(body).Append((byte)0).ToArray(), 0));
+            Out.Writer.TryWrite((Encoding.UTF8.GetBytes(headers).Concat(body).Append((byte)0).ToArray(), 0, false));
         }
 
-        public void SendFrame(string frame) => Out.Writer.TryWrite((Encoding.UTF8.GetBytes(frame + "\0"), 0));
+        /// <summary>Queues a raw frame; split sends it as one fragment followed by an empty final one.</summary>
+        public void SendFrame(string frame, bool split = false)
+        {
+            if (split) Out.Writer.TryWrite((Encoding.UTF8.GetBytes(frame + "\0"), 0, true));
+            Out.Writer.TryWrite((split ? new byte[0] : Encoding.UTF8.GetBytes(frame + "\0"), 0, false));
+        }
 
-        public void Close(int code) => Out.Writer.TryWrite((null, code));
+        public void Close(int code) => Out.Writer.TryWrite((null, code, false));
     }
 
     public sealed partial class StandInServer
@@ -112,14 +117,14 @@ namespace StandInBackend
         {
             try
             {
-                await foreach (var (frame, closeCode) in session.Out.Reader.ReadAllAsync())
+                await foreach (var (frame, closeCode, more) in session.Out.Reader.ReadAllAsync())
                 {
                     if (frame == null)
                     {
                         await ws.CloseOutputAsync((WebSocketCloseStatus)closeCode, "closed by the stand-in", CancellationToken.None);
                         return;
                     }
-                    await ws.SendAsync(frame, WebSocketMessageType.Binary, true, CancellationToken.None);
+                    await ws.SendAsync(frame, WebSocketMessageType.Binary, !more, CancellationToken.None);
                 }
             }
             catch (Exception e) when (e is WebSocketException || e is InvalidOperationException)
@@ -198,7 +203,7 @@ namespace StandInBackend
                     account.HoldReceipts = (bool)body["hold"];
                     return new { };
                 case "frame":
-                    account.Socket?.SendFrame((string)body["frame"]);
+                    account.Socket?.SendFrame((string)body["frame"], (bool?)body["split"] ?? false);
                     return new { };
                 default:
                     throw new ArgumentException("unknown control " + name);

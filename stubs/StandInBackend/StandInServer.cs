@@ -120,7 +120,7 @@ namespace StandInBackend
                         throw new Fail(503, ErrorCodes.RetryRequest, "stand-in answers 503 as told");
                     }
                     if (!_routes.TryGetValue(path, out var route)) throw new Fail(404, ErrorCodes.ResourceNotFound, "no endpoint " + path);
-                    var call = new Call { Http = http, Json = json, Body = body.ToArray() };
+                    var call = new Call { Http = http, Json = IsJson(http.Request.ContentType), Body = body.ToArray() };
                     if (route.auth) Authorize(call);
                     reply = Encode(json, route.handle(call));
                     if (call.Account?.PendingToken != null)

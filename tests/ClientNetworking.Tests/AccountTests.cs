@@ -152,6 +152,9 @@ public class AccountTests : IClassFixture<StandIn>
         var client = await fixture.Registered();
         var thrown = await Assert.ThrowsAsync<ServiceErrorException>(() => client.GetConfigDocumentAsync("no-such-doc", null));
         Assert.Equal((System.Net.HttpStatusCode.NotFound, ErrorCodes.ConfigDocumentNotFound), (thrown.StatusCode, thrown.ErrorResponse.FirstError.code));
+        var handled = 0;
+        await Assert.ThrowsAsync<InvalidOperationException>(() => client.GetConfigDocumentAsync("no-such-doc", null, null, (_, _, _) => { handled++; throw new InvalidOperationException(); }));
+        Assert.Equal(1, handled);
 
         await fixture.Control("unavailable", new { count = 2 });
         await StandIn.Ok<TokenResponse>((s, f) => client.RefreshAsync(s, f));

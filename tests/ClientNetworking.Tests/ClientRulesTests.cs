@@ -28,6 +28,7 @@ public class ClientRulesTests : IClassFixture<StandIn>
         buffer.Restore(batch.Take(2).ToArray());
         buffer.Add(null, new string('x', 300));
         var restored = buffer.Cutoff();
+        foreach (var name in new[] { "x", "y", "z" }) buffer.Add(name, name);
         Assert.Equal(new[] { "c", "d", "net.api.error.metric.nameless" }, restored.Select(c => c.name));
         Assert.Equal(256, restored.Last().info.Length);
     }

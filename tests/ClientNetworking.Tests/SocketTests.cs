@@ -53,6 +53,13 @@ public class SocketTests : IClassFixture<StandIn>
         return events;
     }
 
+    private class ErrorLog : IClientLogger
+    {
+        public readonly ConcurrentQueue<string> Errors = new ConcurrentQueue<string>();
+        public void Log(string message) { }
+        public void Error(string message) => Errors.Enqueue(message);
+    }
+
     private Task<JObject> Emitted(IClient client) => _standIn.Control("emitted", new { account = client.AccountId });
 
     [Fact]
@@ -109,13 +116,17 @@ public class SocketTests : IClassFixture<StandIn>
     [Fact]
     public async Task PingComesBackAndServerTimeArrivesOnce()
     {
-        var client = (Client)await _standIn.Registered();
+        var log = new ErrorLog();
+        var client = (Client)await _standIn.Registered(_standIn.Builder().WithLogger(log));
         var available = 0;
         client.serverTimeAvailable = () => available++;
         await Connect(client);
         var pings = Pings(client);
+        await _standIn.Control("frame", new { account = client.AccountId, frame = "MESSAGE\npay:HeartbeatPayload\ncontent-type:application/json\n\n{" });
         client.SendPing("hello");
         await StandIn.Until(() => pings.Contains("hello"), "the pong");
+        Assert.DoesNotContain(log.Errors, e => e.StartsWith("Exception handling socket data"));
+        new WebsocketClient(new Uri("ws://127.0.0.1:9"), new WebsocketPersistent(true), null, log).DumpState();
         await StandIn.Until(() => client.CurrentServerTime != null, "server time");
         Assert.InRange(client.CurrentServerTime.Value, DateTime.UtcNow.AddSeconds(-5), DateTime.UtcNow.AddSeconds(5));
         Assert.Equal(1, available);
@@ -239,7 +250,7 @@ public class SocketTests : IClassFixture<StandIn>
     [Fact]
     public async Task ExpiredTokenFailsTheNextCallOnceServerTimeIsKnown()
     {
-        var client = _standIn.Builder().BuildTestClient();
+        var client = _standIn.Builder().WithWebSocketSettings(Quick).BuildTestClient();
         await StandIn.Ok<ClientNetworking.Models.Account.TokenResponse>((s, f) => client.RegisterAsync(s, f));
         await Connect(client);
         await StandIn.Until(() => client.CurrentServerTime != null, "server time");
@@ -247,6 +258,10 @@ public class SocketTests : IClassFixture<StandIn>
         await client.ExpireToken();
         var failure = await StandIn.Fails(f => client.GetWalletAsync(null, f));
         Assert.Equal(((int)ServiceErrorCode.REFRESH_REQUIRED, "credentials have expired"), (failure.error.FirstError.code, failure.error.FirstError.message));
+        await Assert.ThrowsAnyAsync<Exception>(() => client.ForceReconnectAsync(0));
+        await StandIn.Ok<ClientNetworking.Models.Account.TokenResponse>((s, f) => client.RegisterAsync(s, f));
+        await client.ForceReconnectAsync(0);
+        Assert.True(client.IsConnected);
     }
 
     [Fact]
@@ -295,6 +310,8 @@ public class SocketTests : IClassFixture<StandIn>
         await _standIn.Control("push", new { account = client.AccountId, pay = "GlobalMessage", body = new { messageType = "json", payload = "pushed" } });
         await StandIn.Until(() => global != null, "the JSON global message");
         Assert.Equal("pushed", global.payload);
+        await _standIn.Control("frame", new { account = client.AccountId, split = true, frame = "MESSAGE\npay:GlobalMessage\ncontent-type:application/json\n\n{\"payload\":\"split\"}" });
+        await StandIn.Until(() => global.payload == "split", "the message whose last fragment is empty");
     }
 
     [Fact]

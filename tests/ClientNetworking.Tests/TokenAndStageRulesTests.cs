@@ -84,6 +84,7 @@ public class TokenAndStageRulesTests
 
         Assert.Throws<InvalidOperationException>(() => Parse("HELLO\n\n\0"));
         Assert.Throws<InvalidOperationException>(() => Parse("MESSAGE\nno-colon\n\n\0"));
+        Assert.True(System.Threading.Tasks.Task.Run(() => Parse("RECEIPT\nreceipt:7")).Wait(5000), "an unterminated header line is read once");
     }
 
     [Fact]
