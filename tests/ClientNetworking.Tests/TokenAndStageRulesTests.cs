@@ -70,7 +70,7 @@ public class TokenAndStageRulesTests
     }
 
     [Fact]
-    public void StompParserReadsMessageReceiptAndConnectedFrames()
+    public async System.Threading.Tasks.Task StompParserReadsMessageReceiptAndConnectedFrames()
     {
         var message = Parse("MESSAGE\r\npay:PingPayload\ncontent-type:application/json\nreceipt:7\nother:x:y\n\n{}\0");
         Assert.Equal(("MESSAGE", "PingPayload", "application/json", "7"), (message.Command, message.Payload, message.ContentType, message.Receipt));
@@ -84,7 +84,8 @@ public class TokenAndStageRulesTests
 
         Assert.Throws<InvalidOperationException>(() => Parse("HELLO\n\n\0"));
         Assert.Throws<InvalidOperationException>(() => Parse("MESSAGE\nno-colon\n\n\0"));
-        Assert.True(System.Threading.Tasks.Task.Run(() => Parse("RECEIPT\nreceipt:7")).Wait(5000), "an unterminated header line is read once");
+        var unterminated = System.Threading.Tasks.Task.Run(() => Parse("RECEIPT\nreceipt:7"));
+        Assert.Same(unterminated, await System.Threading.Tasks.Task.WhenAny(unterminated, System.Threading.Tasks.Task.Delay(5000)));
     }
 
     [Fact]
