@@ -905,7 +905,6 @@ namespace ClientNetworking
 			private void Run()
 			{
 				this._persistent.AddEvent("[Monitor::Run] started", null);
-				this._running = true;
 				bool opened;
 				try
 				{
@@ -926,7 +925,6 @@ namespace ClientNetworking
 				this._connectTask = null;
 				if (!opened)
 				{
-					this._running = false;
 					return;
 				}
 				this._wrapper.SendHeartbeat();

@@ -39,8 +39,9 @@ namespace StandInBackend
         /// <summary>Queues a raw frame; split sends it as one fragment followed by an empty final one.</summary>
         public void SendFrame(string frame, bool split = false)
         {
-            if (split) Out.Writer.TryWrite((Encoding.UTF8.GetBytes(frame + "\0"), 0, true));
-            Out.Writer.TryWrite((split ? new byte[0] : Encoding.UTF8.GetBytes(frame + "\0"), 0, false));
+            var bytes = Encoding.UTF8.GetBytes(frame + "\0");
+            if (split) Out.Writer.TryWrite((bytes, 0, true));
+            Out.Writer.TryWrite((split ? new byte[0] : bytes, 0, false));
         }
 
         public void Close(int code) => Out.Writer.TryWrite((null, code, false));
