@@ -57,7 +57,7 @@ namespace ClientNetworking
 			this._serverTimeAvailable = onServerTimeAvailable;
 			this._incrementMetric = incrementMetric;
 			this._serializer = serializer;
-			this._persistent.AddEvent("[Wrapper] constructed", null);
+			this._persistent.AddEvent("[Wrapper] constructed");
 		}
 
 		private WebsocketClient CreateWebsocket(int reconnectSequenceNumber)
@@ -69,7 +69,7 @@ namespace ClientNetworking
 			result.OnError += this.OnWebsocketError;
 			this._connected = false;
 			this._closed = false;
-			this._persistent.AddEvent(string.Format("[Wrapper::CreateWebsocket] reconnect: {0}", reconnectSequenceNumber), null);
+			this._persistent.AddEvent(string.Format("[Wrapper::CreateWebsocket] reconnect: {0}", reconnectSequenceNumber));
 			return result;
 		}
 
@@ -82,16 +82,16 @@ namespace ClientNetworking
 					this._userAgentString
 				},
 				{
-					"ReconnectNumber",
+					WebsocketWrapper.ReconnectNumberHeader,
 					reconnectSequenceNumber.ToString()
 				},
 				{
-					"ClientTimestamp",
+					WebsocketWrapper.ClientTimestampHeader,
 					DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString()
 				},
 				{
-					"STOMPReceipts",
-					"enabled"
+					WebsocketWrapper.StompReceiptsHeader,
+					WebsocketWrapper.StompReceiptsEnabledValue
 				}
 			};
 			this._token.AddWebsocketUpgradeHeaders(result);
@@ -101,17 +101,16 @@ namespace ClientNetworking
 
 		public Task OpenAsync()
 		{
-			object openLock = this._openLock;
 			Task<bool> result;
 			// The lock keeps concurrent callers from starting two monitor threads. A running
 			// monitor turns this call into a no-op that reports success.
-			lock (openLock)
+			lock (this._openLock)
 			{
-				this._persistent.AddEvent("[Wrapper::OpenAsync]", null);
+				this._persistent.AddEvent("[Wrapper::OpenAsync]");
 				if (this._monitor != null && this._monitor.IsRunning)
 				{
-					this._persistent.AddEvent("[Wrapper::OpenAsync] monitor already running; no-op", null);
-					result = Task.FromResult<bool>(true);
+					this._persistent.AddEvent("[Wrapper::OpenAsync] monitor already running; no-op");
+					result = Task.FromResult(true);
 				}
 				else
 				{
@@ -133,7 +132,7 @@ namespace ClientNetworking
 		private bool OpenWithRetry()
 		{
 			this._logger.Log("Connecting to websocket endpoint " + this._router.WebsocketEndpoint()?.ToString());
-			this._persistent.AddEvent("[Wrapper::OpenWithRetry]", null);
+			this._persistent.AddEvent("[Wrapper::OpenWithRetry]");
 			long startTime = Utils.CurrentTimeMS();
 			int attempt = 0;
 			this._connected = false;
@@ -180,12 +179,12 @@ namespace ClientNetworking
 					this.CleanupWebsocket().Wait();
 					// Elapsed time counts from the first attempt. Sleeps for a missing JWT and for
 					// backoff both use up the same ReconnectTimeout window.
-					int elapsed = (int)((long)Utils.CurrentTimeMS() - startTime);
+					int elapsed = (int)(Utils.CurrentTimeMS() - startTime);
 					int maxMs = Math.Max(0, (int)this._settings.ReconnectTimeout.TotalMilliseconds - elapsed);
 					WebsocketWrapper.WaitBeforeRetry(maxMs, this._persistent);
 				}
 			}
-			while ((double)((long)Utils.CurrentTimeMS() - startTime) <= this._settings.ReconnectTimeout.TotalMilliseconds);
+			while (Utils.CurrentTimeMS() - startTime <= this._settings.ReconnectTimeout.TotalMilliseconds);
 			if (opened)
 			{
 				this._logger.Log("...connected.");
@@ -197,7 +196,7 @@ namespace ClientNetworking
 				// The reconnect counter only advances after a successful open. The next socket
 				// sends it in the ReconnectNumber header.
 				this._persistent.SessionReconnectNumber++;
-				this._persistent.AddEvent(string.Format("[Wrapper::OpenWithRetry] [reconnected] {0}", this._persistent.SessionReconnectNumber), null);
+				this._persistent.AddEvent(string.Format("[Wrapper::OpenWithRetry] [reconnected] {0}", this._persistent.SessionReconnectNumber));
 				this.DoPostConnectTasks();
 				this.SetNetworkChangeStatus(NetworkStatus.Connected);
 			}
@@ -226,17 +225,17 @@ namespace ClientNetworking
 				}
 				catch (Exception ex)
 				{
-					this._persistent.AddEvent("[Wrapper::SendDisconnect] send failed, closing anyway: " + ex.Message, null);
+					this._persistent.AddEvent("[Wrapper::SendDisconnect] send failed, closing anyway: " + ex.Message);
 				}
 			}
 			// A repeated close, or a close with no socket, completes at once and leaves the
 			// monitor as it is.
 			if (this._websocket == null || this._closed)
 			{
-				this._persistent.AddEvent("[Wrapper::CloseAsync] Task.CompletedTask", null);
+				this._persistent.AddEvent("[Wrapper::CloseAsync] Task.CompletedTask");
 				return Task.CompletedTask;
 			}
-			this._persistent.AddEvent("[Wrapper::CloseAsync]", null);
+			this._persistent.AddEvent("[Wrapper::CloseAsync]");
 			if (this._monitor != null)
 			{
 				this._monitor.Stop();
@@ -250,7 +249,7 @@ namespace ClientNetworking
 
 		public void InjectNetworkEvent(InjectedNetworkEvent type)
 		{
-			this._persistent.AddEvent(string.Format("[Wrapper::InjectNetworkEvent] [injected event] {0}", type), null);
+			this._persistent.AddEvent(string.Format("[Wrapper::InjectNetworkEvent] [injected event] {0}", type));
 			switch (type)
 			{
 			case InjectedNetworkEvent.Heartbeat:
@@ -260,15 +259,8 @@ namespace ClientNetworking
 				this.OnWebsocketError(new Exception("(injected error event)"));
 				return;
 			default:
-			{
-				WebsocketClient websocket = this._websocket;
-				if (websocket == null)
-				{
-					return;
-				}
-				websocket.HandleClose(WebsocketWrapper.ToInjectableCloseEvent(type));
+				this._websocket?.HandleClose(WebsocketWrapper.ToInjectableCloseEvent(type));
 				return;
-			}
 			}
 		}
 
@@ -279,15 +271,11 @@ namespace ClientNetworking
 		/// </summary>
 		private Task OnClosedByRemote(DisconnectRationale reason)
 		{
-			this._persistent.AddEvent(string.Format("[Wrapper::OnClosedByRemote] {0}", reason), null);
+			this._persistent.AddEvent(string.Format("[Wrapper::OnClosedByRemote] {0}", reason));
 			this._closed = true;
 			this._connected = false;
 			this._monitor = null;
-			DisconnectRationaleHandler onDisconnect = this._onDisconnect;
-			if (onDisconnect != null)
-			{
-				onDisconnect(reason);
-			}
+			this._onDisconnect?.Invoke(reason);
 			this.SetNetworkChangeStatus(NetworkStatus.Closed);
 			return this.CleanupWebsocket();
 		}
@@ -296,10 +284,10 @@ namespace ClientNetworking
 		{
 			if (this._websocket == null)
 			{
-				this._persistent.AddEvent("[Wrapper::CleanupWebsocket] Task.CompletedTask", null);
+				this._persistent.AddEvent("[Wrapper::CleanupWebsocket] Task.CompletedTask");
 				return Task.CompletedTask;
 			}
-			this._persistent.AddEvent("[Wrapper::CleanupWebsocket] issued", null);
+			this._persistent.AddEvent("[Wrapper::CleanupWebsocket] issued");
 			TaskCompletionSource<bool> cleanupTask = new TaskCompletionSource<bool>();
 			// Handlers are detached before the close so the closing socket cannot report close or
 			// error events back into the wrapper.
@@ -315,7 +303,7 @@ namespace ClientNetworking
 			{
 				ws.Dispose();
 				cleanupTask.SetResult(true);
-				this._persistent.AddEvent("[Wrapper::CleanupWebsocket] completed", null);
+				this._persistent.AddEvent("[Wrapper::CleanupWebsocket] completed");
 			});
 			return cleanupTask.Task;
 		}
@@ -324,10 +312,10 @@ namespace ClientNetworking
 		{
 			if (!this._connected)
 			{
-				this._persistent.AddEvent("[Wrapper::SendHeartbeat] disconnected so return;", null);
+				this._persistent.AddEvent("[Wrapper::SendHeartbeat] disconnected so return;");
 				return;
 			}
-			this._persistent.AddEvent("[Wrapper::SendHeartbeat]", null);
+			this._persistent.AddEvent("[Wrapper::SendHeartbeat]");
 			this.SendCommand<HeartbeatPayload>(Commands.Heartbeat, new HeartbeatPayload());
 		}
 
@@ -340,10 +328,9 @@ namespace ClientNetworking
 			// This is a STOMP RECEIPT frame: headers, a blank line, then a NUL terminator.
 			string text = "RECEIPT\nreceipt-id:" + receiptId + "\n\n\0";
 			ArraySegment<byte> src = new ArraySegment<byte>(Encoding.UTF8.GetBytes(text));
-			object messageLock = this._messageLock;
-			lock (messageLock)
+			lock (this._messageLock)
 			{
-				this._persistent.AddEvent("[Wrapper::SendReceipt] " + receiptId, null);
+				this._persistent.AddEvent("[Wrapper::SendReceipt] " + receiptId);
 				this._websocket.Send(src).Wait();
 			}
 		}
@@ -356,7 +343,7 @@ namespace ClientNetworking
 				return;
 			}
 			this._timestampInHeartbeat = heartbeatPayload.timeSent;
-			this._persistent.AddEvent(string.Format("[Wrapper::OnReceiveHeartbeat] {0}", this._timestampInHeartbeat), null);
+			this._persistent.AddEvent(string.Format("[Wrapper::OnReceiveHeartbeat] {0}", this._timestampInHeartbeat));
 			// The stopwatch measures time since the last server timestamp. The current server time
 			// is ServerTimeEpochMillis plus its elapsed time. The availability callback fires only
 			// for the first heartbeat.
@@ -364,11 +351,7 @@ namespace ClientNetworking
 			{
 				this._serverTimeStopwatch = Stopwatch.StartNew();
 				this._logger.Log(string.Format("Initial server time received. Stopwatch using system time? {0}", !Stopwatch.IsHighResolution));
-				ServerTimeAvailable serverTimeAvailable = this._serverTimeAvailable;
-				if (serverTimeAvailable != null)
-				{
-					serverTimeAvailable();
-				}
+				this._serverTimeAvailable?.Invoke();
 			}
 			else
 			{
@@ -382,16 +365,15 @@ namespace ClientNetworking
 
 		private void DoPostConnectTasks()
 		{
-			object messageLock = this._messageLock;
-			lock (messageLock)
+			lock (this._messageLock)
 			{
 				int resent = 0;
-				this._persistent.AddEvent("[Wrapper::DoPostConnectTasks]", null);
+				this._persistent.AddEvent("[Wrapper::DoPostConnectTasks]");
 				// Every message still awaiting a receipt is resent in sequence order on the new
 				// socket. The lock keeps new SendCommand calls from interleaving with the resends.
 				foreach (OutboundMessage outboundMessage in this._persistent.OutgoingMessageQueue)
 				{
-					this._persistent.AddEvent(string.Format("[PostConnect send] seq<{0}> size<{1}>", outboundMessage.SequenceNumber, outboundMessage.Message.ContentSegment.Count), null);
+					this._persistent.AddEvent(string.Format("[PostConnect send] seq<{0}> size<{1}>", outboundMessage.SequenceNumber, outboundMessage.Message.ContentSegment.Count));
 					this._websocket.Send(outboundMessage.Message.ContentSegment).Wait();
 					resent++;
 				}
@@ -405,28 +387,25 @@ namespace ClientNetworking
 
 		private void SendConnect()
 		{
-			object messageLock = this._messageLock;
-			lock (messageLock)
+			lock (this._messageLock)
 			{
-				this._persistent.AddEvent("[Wrapper::SendConnect]", null);
+				this._persistent.AddEvent("[Wrapper::SendConnect]");
 				this._websocket.Send(this._connectFrame).Wait();
 			}
 		}
 
 		private void SendDisconnect()
 		{
-			object messageLock = this._messageLock;
-			lock (messageLock)
+			lock (this._messageLock)
 			{
-				this._persistent.AddEvent("[Wrapper::SendDisconnect]", null);
+				this._persistent.AddEvent("[Wrapper::SendDisconnect]");
 				this._websocket.Send(this._disconnectFrame).Wait();
 			}
 		}
 
 		public void SendCommand<T>(Command<T> command, T body) where T : class
 		{
-			object messageLock = this._messageLock;
-			lock (messageLock)
+			lock (this._messageLock)
 			{
 				// The sequence number is taken and the message enqueued under the message lock, so
 				// queue order always matches sequence order. HandleReceipt depends on that order
@@ -435,12 +414,12 @@ namespace ClientNetworking
 				OutboundMessage outboundMessage = new OutboundMessage(sequenceNumber, command.Encode(this._serializer, body, sequenceNumber.ToString()));
 				this._persistent.OutgoingMessageQueue.Enqueue(outboundMessage);
 				ArraySegment<byte> contentSegment = outboundMessage.Message.ContentSegment;
-				this._persistent.AddEvent(string.Format("[Wrapper::SendCommand] seq<{0}> size<{1}>", sequenceNumber, contentSegment.Count), null);
+				this._persistent.AddEvent(string.Format("[Wrapper::SendCommand] seq<{0}> size<{1}>", sequenceNumber, contentSegment.Count));
 				// When disconnected the message is still queued, and DoPostConnectTasks sends it
 				// after the next successful connect.
 				if (!this._connected)
 				{
-					this._persistent.AddEvent("[Wrapper::SendCommand] disconnected so return;", null);
+					this._persistent.AddEvent("[Wrapper::SendCommand] disconnected so return;");
 				}
 				else
 				{
@@ -459,11 +438,7 @@ namespace ClientNetworking
 
 		private void OnWebsocketData(ReusableBuffer dataBuffer)
 		{
-			WebsocketWrapper.WebsocketMonitor monitor = this._monitor;
-			if (monitor != null)
-			{
-				monitor.OnWebsocketData(WebsocketWrapper.WebsocketMonitor.DataReceivedEventArgs.Instance);
-			}
+			this._monitor?.OnWebsocketData(WebsocketWrapper.WebsocketMonitor.DataReceivedEventArgs.Instance);
 			this.HandleData(dataBuffer);
 		}
 
@@ -473,43 +448,37 @@ namespace ClientNetworking
 			if (this._persistent.EnableVerboseLogging)
 			{
 				string text = "Websocket HandleData: " + frame.Command + " " + frame.Payload;
-				this._logger.Log(string.Concat(new string[]
-				{
-					"[",
-					DateTime.Now.ToString(DateTimeFormatInfo.CurrentInfo.SortableDateTimePattern),
-					"] ",
-					text
-				}));
+				this._logger.Log("[" + DateTime.Now.ToString(DateTimeFormatInfo.CurrentInfo.SortableDateTimePattern) + "] " + text);
 			}
 			string command = frame.Command;
-			if (!(command == "CONNECTED"))
+			if (command != Stomp.Commands.CONNECTED)
 			{
-				if (command == "MESSAGE")
+				if (command == Stomp.Commands.MESSAGE)
 				{
-					this._persistent.AddEvent("[Wrapper::HandleData] MESSAGE", null);
+					this._persistent.AddEvent("[Wrapper::HandleData] MESSAGE");
 					this.HandleMessage(ref frame, buffer);
 					return;
 				}
-				if (command == "RECEIPT")
+				if (command == Stomp.Commands.RECEIPT)
 				{
-					this._persistent.AddEvent("[Wrapper::HandleData] RECEIPT", null);
+					this._persistent.AddEvent("[Wrapper::HandleData] RECEIPT");
 					this.HandleReceipt(ref frame);
 					return;
 				}
-				if (command == "ERROR")
+				if (command == Stomp.Commands.ERROR)
 				{
 					this._logger.Log("Got error message from server");
-					this._persistent.AddEvent("[Wrapper::HandleData] ERROR", null);
+					this._persistent.AddEvent("[Wrapper::HandleData] ERROR");
 					return;
 				}
 				this._logger.Log("Unknown STOMP message type from server: " + frame.Command);
-				this._persistent.AddEvent("[Wrapper::HandleData] UNKNOWN: " + frame.Command, null);
+				this._persistent.AddEvent("[Wrapper::HandleData] UNKNOWN: " + frame.Command);
 			}
 			else
 			{
 				this._logger.Log("Connected to websocket instance: " + frame.InstanceId);
 				this.InstanceId = frame.InstanceId;
-				this._persistent.AddEvent("[Wrapper::HandleData] CONNECTED " + this.InstanceId, null);
+				this._persistent.AddEvent("[Wrapper::HandleData] CONNECTED " + this.InstanceId);
 			}
 		}
 
@@ -520,7 +489,7 @@ namespace ClientNetworking
 			if (receiptId == null)
 			{
 				this._logger.Error("ERROR: STOMP receipt frame with no receipt-id");
-				this._persistent.AddEvent("[Wrapper::HandleReceipt] ERROR: no receipt-id", null);
+				this._persistent.AddEvent("[Wrapper::HandleReceipt] ERROR: no receipt-id");
 				return;
 			}
 			OutboundMessage outboundMessage;
@@ -529,7 +498,7 @@ namespace ClientNetworking
 			// acknowledged and disposed, so it is ignored. An empty queue is treated the same way.
 			if (outboundMessage == null || receiptSequence < outboundMessage.SequenceNumber)
 			{
-				this._persistent.AddEvent("[Wrapper::HandleReceipt] No messages awaiting receipt, somehow we got a double receipt?", null);
+				this._persistent.AddEvent("[Wrapper::HandleReceipt] No messages awaiting receipt, somehow we got a double receipt?");
 				return;
 			}
 			// A receipt for exactly the head sequence is the normal case: the head is dequeued and
@@ -539,7 +508,7 @@ namespace ClientNetworking
 				lock (this._messageLock)
 				{
 					this._persistent.OutgoingMessageQueue.Dequeue();
-					this._persistent.AddEvent(string.Format("[Wrapper::HandleReceipt] [dispose] seq<{0}> size<{1}>", receiptSequence, outboundMessage.Message.ContentSegment.Count), null);
+					this._persistent.AddEvent(string.Format("[Wrapper::HandleReceipt] [dispose] seq<{0}> size<{1}>", receiptSequence, outboundMessage.Message.ContentSegment.Count));
 					outboundMessage.Message.Dispose();
 				}
 				return;
@@ -548,8 +517,7 @@ namespace ClientNetworking
 			// Every queued message up to and including the receipt sequence is resent and stays
 			// queued. Only an exact match ever removes an entry.
 			int resent = 0;
-			object messageLock = this._messageLock;
-			lock (messageLock)
+			lock (this._messageLock)
 			{
 				foreach (OutboundMessage pending in this._persistent.OutgoingMessageQueue)
 				{
@@ -557,7 +525,7 @@ namespace ClientNetworking
 					{
 						break;
 					}
-					this._persistent.AddEvent(string.Format("[Wrapper::HandleReceipt] [resend] seq<{0}> size<{1}>", pending.SequenceNumber, pending.Message.ContentSegment.Count), null);
+					this._persistent.AddEvent(string.Format("[Wrapper::HandleReceipt] [resend] seq<{0}> size<{1}>", pending.SequenceNumber, pending.Message.ContentSegment.Count));
 					this._websocket.Send(pending.Message.ContentSegment).Wait();
 					resent++;
 				}
@@ -596,7 +564,7 @@ namespace ClientNetworking
 
 		private void OnWebsocketClosed(WebSocketCloseStatus closeCode, string reason)
 		{
-			this._persistent.AddEvent(string.Format("[Wrapper::OnWebsocketClosed] {0} {1}", closeCode, reason), null);
+			this._persistent.AddEvent(string.Format("[Wrapper::OnWebsocketClosed] {0} {1}", closeCode, reason));
 			// Events that arrive after an explicit close are ignored.
 			if (this._closed)
 			{
@@ -621,7 +589,7 @@ namespace ClientNetworking
 
 		private void OnWebsocketError(Exception e)
 		{
-			this._persistent.AddEvent("[Wrapper::OnWebsocketError] " + e.Message, null);
+			this._persistent.AddEvent("[Wrapper::OnWebsocketError] " + e.Message);
 			if (this._closed)
 			{
 				return;
@@ -641,16 +609,12 @@ namespace ClientNetworking
 
 		private void SetNetworkChangeStatus(NetworkStatus status)
 		{
-			this._persistent.AddEvent(string.Format("[Wrapper::SetNetworkChangeStatus] {0}", status), null);
+			this._persistent.AddEvent(string.Format("[Wrapper::SetNetworkChangeStatus] {0}", status));
 			// An exception from the status callback is logged and swallowed so that it cannot
 			// break connect or close.
 			try
 			{
-				NetworkStatusChangeHandler onNetworkStatusChange = this._onNetworkStatusChange;
-				if (onNetworkStatusChange != null)
-				{
-					onNetworkStatusChange(status);
-				}
+				this._onNetworkStatusChange?.Invoke(status);
 			}
 			catch (Exception ex)
 			{
@@ -669,12 +633,7 @@ namespace ClientNetworking
 			}
 			string text = "WebsocketWrapper: [[" + string.Format("_dispatcher is null: {0}, ", this._dispatcher == null) + string.Format("_closed: {0}, _connected: {1}, _messageLock locked: {2}, ", this._closed, this._connected, locked) + string.Format("_nextOutboundMessageSequenceNumber: {0}, _sessionReconnectNumber: {1}]]", this._persistent.NextOutboundMessageSequenceNumber, this._persistent.SessionReconnectNumber);
 			this._logger.Log("[" + DateTime.Now.ToString(DateTimeFormatInfo.CurrentInfo.SortableDateTimePattern) + "] " + text);
-			WebsocketClient websocket = this._websocket;
-			if (websocket == null)
-			{
-				return;
-			}
-			websocket.DumpState();
+			this._websocket?.DumpState();
 		}
 
 		private static void WaitBeforeRetry(int maxMs, WebsocketPersistent persistent)
@@ -690,14 +649,14 @@ namespace ClientNetworking
 			{
 				return;
 			}
-			persistent.AddEvent(string.Format("[Wrapper::WaitBeforeRetry] {0}ms", delay), null);
+			persistent.AddEvent(string.Format("[Wrapper::WaitBeforeRetry] {0}ms", delay));
 			Thread.Sleep(delay);
 		}
 
 		private static WebSocketReceiveResult ToInjectableCloseEvent(InjectedNetworkEvent injectionType)
 		{
 			WebSocketCloseStatus closeStatus = WebsocketWrapper.ToCloseStatus(injectionType);
-			return new WebSocketReceiveResult(0, WebSocketMessageType.Close, true, new WebSocketCloseStatus?(closeStatus), string.Format("(injected {0} event)", injectionType));
+			return new WebSocketReceiveResult(0, WebSocketMessageType.Close, true, closeStatus, string.Format("(injected {0} event)", injectionType));
 		}
 
 		private static WebSocketCloseStatus ToCloseStatus(InjectedNetworkEvent injectionType)
@@ -855,20 +814,20 @@ namespace ClientNetworking
 			{
 				this._wrapper = wrapper;
 				this._persistent = persistent;
-				this._monitorThread = new Thread(new ThreadStart(this.Run));
+				this._monitorThread = new Thread(this.Run);
 				this._inputQueue = new BlockingCollection<EventArgs>();
 				this._running = false;
 				this._lastActivityTime = 0L;
 				this._lastHeartbeatSendTime = 0L;
 				this._incrementMetric = incrementMetric;
-				this._persistent.AddEvent("[Monitor] constructed", null);
+				this._persistent.AddEvent("[Monitor] constructed");
 			}
 
 			public Task<bool> Start()
 			{
 				if (this._running)
 				{
-					return Task.FromResult<bool>(true);
+					return Task.FromResult(true);
 				}
 				this._lastActivityTime = Utils.CurrentTimeMS();
 				// Kept in a local: the thread clears the field once it has connected, which can be
@@ -876,7 +835,7 @@ namespace ClientNetworking
 				TaskCompletionSource<bool> connectTask = this._connectTask = new TaskCompletionSource<bool>();
 				// Set before the thread starts, so an OpenAsync right after this one sees it running.
 				this._running = true;
-				this._persistent.AddEvent("[Monitor::Start] thread.Start", null);
+				this._persistent.AddEvent("[Monitor::Start] thread.Start");
 				this._monitorThread.Start();
 				return connectTask.Task;
 			}
@@ -893,7 +852,7 @@ namespace ClientNetworking
 				// The end event is queued instead of setting a flag so that a thread blocked in
 				// TryTake wakes up.
 				this._inputQueue.Add(WebsocketWrapper.WebsocketMonitor.EndThreadEvent.Instance);
-				this._persistent.AddEvent("[Monitor::Stop] thread.Join", null);
+				this._persistent.AddEvent("[Monitor::Stop] thread.Join");
 				this._monitorThread.Join();
 			}
 
@@ -904,7 +863,7 @@ namespace ClientNetworking
 
 			private void Run()
 			{
-				this._persistent.AddEvent("[Monitor::Run] started", null);
+				this._persistent.AddEvent("[Monitor::Run] started");
 				bool opened;
 				try
 				{
@@ -948,9 +907,8 @@ namespace ClientNetworking
 				this._running = false;
 			}
 
-			private bool HandleNetworkEvent(EventArgs ev)
+			private bool HandleNetworkEvent(EventArgs eventArgs)
 			{
-				EventArgs eventArgs = ev;
 				if (eventArgs is WebsocketWrapper.WebsocketMonitor.DataReceivedEventArgs)
 				{
 					this.OnActivity();
@@ -1016,14 +974,14 @@ namespace ClientNetworking
 				long now = Utils.CurrentTimeMS();
 				// A heartbeat counts as unanswered once HeartbeatTimeout has passed since it was
 				// sent with no data or heartbeat arriving.
-				if (this._lastHeartbeatSendTime > 0L && (double)(now - this._lastHeartbeatSendTime) > this._wrapper._settings.HeartbeatTimeout.TotalMilliseconds)
+				if (this._lastHeartbeatSendTime > 0L && now - this._lastHeartbeatSendTime > this._wrapper._settings.HeartbeatTimeout.TotalMilliseconds)
 				{
 					this._wrapper._logger.Log("Websocket monitor reopening connection due to unanswered heartbeat");
 					this._incrementMetric("net.ws.heartbeat.lost.reopen", string.Format("For {0}ms", now - this._lastHeartbeatSendTime));
 					return this.ReopenConnection();
 				}
 				long idle = now - this._lastActivityTime;
-				if (this._lastHeartbeatSendTime == 0L && (double)idle >= this._wrapper._settings.InactivityHeartbeat.TotalMilliseconds)
+				if (this._lastHeartbeatSendTime == 0L && idle >= this._wrapper._settings.InactivityHeartbeat.TotalMilliseconds)
 				{
 					// With StifleHeartbeat the send is skipped but the send time is still
 					// recorded, so the timeout still detects a silent server.
@@ -1058,7 +1016,7 @@ namespace ClientNetworking
 
 			private bool ReopenConnection()
 			{
-				this._persistent.AddEvent("[Monitor::ReopenConnection]", null);
+				this._persistent.AddEvent("[Monitor::ReopenConnection]");
 				try
 				{
 					this._wrapper._onNetworkStatusChange?.Invoke(NetworkStatus.Reconnecting);
@@ -1113,10 +1071,6 @@ namespace ClientNetworking
 
 			public class DataReceivedEventArgs : EventArgs
 			{
-				public DataReceivedEventArgs()
-				{
-				}
-
 				public static readonly WebsocketWrapper.WebsocketMonitor.DataReceivedEventArgs Instance = new WebsocketWrapper.WebsocketMonitor.DataReceivedEventArgs();
 			}
 
@@ -1135,19 +1089,11 @@ namespace ClientNetworking
 
 			private class EndThreadEvent : EventArgs
 			{
-				public EndThreadEvent()
-				{
-				}
-
 				public static readonly WebsocketWrapper.WebsocketMonitor.EndThreadEvent Instance = new WebsocketWrapper.WebsocketMonitor.EndThreadEvent();
 			}
 
 			private class HeartbeatEvent : EventArgs
 			{
-				public HeartbeatEvent()
-				{
-				}
-
 				public static readonly WebsocketWrapper.WebsocketMonitor.HeartbeatEvent Instance = new WebsocketWrapper.WebsocketMonitor.HeartbeatEvent();
 			}
 		}
