@@ -1053,13 +1053,13 @@ namespace ClientNetworking
             ResponseHandler<QueryResponse> success,
             ErrorHandler failure)
         {
-            var tcs = new SequentialQuery(queryId, gameContext, success, failure, this);
-            _sequence.Enqueue(tcs);
+            var query = new SequentialQuery(queryId, gameContext, success, failure, this);
+            _sequence.Enqueue(query);
             if (_sequence.TryPeek(out var nextInSequence))
             {
                 nextInSequence.TryInitiateQuery(this);
             }
-            return tcs.Task;
+            return query.Task;
         }
 
         /// <summary>

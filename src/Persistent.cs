@@ -98,19 +98,19 @@ namespace ClientNetworking
 					{
 						WsEvent ent = _buffer[ii];
 						if (ent.IsEmpty()) break;
-						sv(consumer, ent.Timestamp, ent.Text);
+						ConsumeWithTimestamp(consumer, ent.Timestamp, ent.Text);
 					}
 
 					for (int ii = _buffer.Length - 1; ii >= _bufferIdx; --ii)
 					{
 						WsEvent ent = _buffer[ii];
 						if (ent.IsEmpty()) break;
-						sv(consumer, ent.Timestamp, ent.Text);
+						ConsumeWithTimestamp(consumer, ent.Timestamp, ent.Text);
 					}
 				}
 			}
 
-			internal static void sv(System.Action<string> consumer, long timestamp, string msg)
+			internal static void ConsumeWithTimestamp(System.Action<string> consumer, long timestamp, string msg)
 			{
 				// Converts milliseconds from the epoch DateTime default, year 1, as whatever
 				// CurrentTimeMS counts from.

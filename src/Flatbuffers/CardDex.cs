@@ -15,8 +15,8 @@ namespace ClientNetworking.Flatbuffers
         internal static void EncodeCardDexViewedRequest(FlatBufferBuilder builder, CardDexViewedRequest request)
         {
             var cardIdsOffsets = builder.CreateStrings(request.CardIds, "Card ID cannot be null");
-            var cardPackIdsVector = com.daldedor.studio.contracts.client_commerce.CardDexViewedRequest.CreateCardIdsVector(builder, cardIdsOffsets);
-            var cardDexViewedRequestOffset = com.daldedor.studio.contracts.client_commerce.CardDexViewedRequest.CreateCardDexViewedRequest(builder,cardPackIdsVector);
+            var cardIdsVector = com.daldedor.studio.contracts.client_commerce.CardDexViewedRequest.CreateCardIdsVector(builder, cardIdsOffsets);
+            var cardDexViewedRequestOffset = com.daldedor.studio.contracts.client_commerce.CardDexViewedRequest.CreateCardDexViewedRequest(builder,cardIdsVector);
             builder.Finish(cardDexViewedRequestOffset.Value);
         }
         

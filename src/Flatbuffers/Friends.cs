@@ -255,12 +255,12 @@ namespace ClientNetworking.Flatbuffers
         /// </summary>
         internal static void EncodeGetFriendOnlineStatusRequest(FlatBufferBuilder builder, GetFriendOnlineStatusRequest request)
         {
-            var ptcstguidOffset = builder.CreateString(request.ptcsAccountGuid);
+            var ptcsguidOffset = builder.CreateString(request.ptcsAccountGuid);
             var extTokenOffset = builder.CreateString(request.externalToken);
 
             Offset<com.daldedor.studio.contracts.client_friend.GetFriendOnlineStatusRequest> offset = com.daldedor.studio.contracts.client_friend.GetFriendOnlineStatusRequest.CreateGetFriendOnlineStatusRequest(
                 builder,
-                ptcstguidOffset,
+                ptcsguidOffset,
                 extTokenOffset);
             builder.Finish(offset.Value);
         }

@@ -29,20 +29,20 @@ namespace ClientNetworking.Flatbuffers
         {
             var contextOffset = builder.CreateByteArrayOrNull(request.context);
 
-            var protobuf = com.daldedor.studio.contracts.client_matchmaker.BeginMatchmaking.CreateBeginMatchmaking(
+            var offset = com.daldedor.studio.contracts.client_matchmaker.BeginMatchmaking.CreateBeginMatchmaking(
                 builder,
                 request.txid,
                 contextOffset
             );
 
-            builder.Finish(protobuf.Value);
+            builder.Finish(offset.Value);
         }
 
         internal static void EncodeCancelMatchmaking(FlatBufferBuilder builder, CancelMatchmaking request)
         {
-            var protobuf = com.daldedor.studio.contracts.client_matchmaker.CancelMatchmaking.CreateCancelMatchmaking(builder, request.txid);
+            var offset = com.daldedor.studio.contracts.client_matchmaker.CancelMatchmaking.CreateCancelMatchmaking(builder, request.txid);
 
-            builder.Finish(protobuf.Value);
+            builder.Finish(offset.Value);
         }
 
         /// <summary>
@@ -54,14 +54,14 @@ namespace ClientNetworking.Flatbuffers
             var targetAccountIdOffset = EncodeSignedAccountId(builder, request.targetAccountId);
             var contextOffset = builder.CreateByteArrayOrNull(request.context); 
 
-            var protobuf = com.daldedor.studio.contracts.client_matchmaker.ProposeDirectMatch.CreateProposeDirectMatch(
+            var offset = com.daldedor.studio.contracts.client_matchmaker.ProposeDirectMatch.CreateProposeDirectMatch(
                 builder,
                 request.txid,
                 targetAccountIdOffset,
                 contextOffset
             );
 
-            builder.Finish(protobuf.Value);
+            builder.Finish(offset.Value);
         }
 
         internal static void EncodeCancelDirectMatch(FlatBufferBuilder builder, CancelDirectMatch request)
@@ -71,9 +71,9 @@ namespace ClientNetworking.Flatbuffers
             // CancelDirectMatch starts.
             var signedMatchContextOffset = Games.EncodeSignedMatchContext(builder, request.signedMatchContext);
 
-            var protobuf = com.daldedor.studio.contracts.client_matchmaker.CancelDirectMatch.CreateCancelDirectMatch(builder, targetAccountIdOffset, signedMatchContextOffset);
+            var offset = com.daldedor.studio.contracts.client_matchmaker.CancelDirectMatch.CreateCancelDirectMatch(builder, targetAccountIdOffset, signedMatchContextOffset);
 
-            builder.Finish(protobuf.Value);
+            builder.Finish(offset.Value);
         }
 
         /// <summary>
@@ -114,14 +114,14 @@ namespace ClientNetworking.Flatbuffers
             var invitation = EncodeDirectMatchInvitation(request.invitation, builder);
             var contextOffset = builder.CreateByteArrayOrNull(request.context);
 
-            var protobuf = com.daldedor.studio.contracts.client_matchmaker.AcceptDirectMatch.CreateAcceptDirectMatch(
+            var offset = com.daldedor.studio.contracts.client_matchmaker.AcceptDirectMatch.CreateAcceptDirectMatch(
                 builder,
                 request.txid,
                 invitation,
                 contextOffset
             );
 
-            builder.Finish(protobuf.Value);
+            builder.Finish(offset.Value);
         }
 
         internal static JoinGame DecodeJoinGame(ByteBuffer bytes)

@@ -15,9 +15,9 @@ namespace ClientNetworking.Flatbuffers
         /// </summary>
         internal static void EncodeMigrationRequest(FlatBufferBuilder builder, TCGOMigrationRequest request)
         {
-            var TCGOMigrationOffset = com.daldedor.studio.contracts.client_migration.MigrateTCGODataRequest.CreateMigrateTCGODataRequest(builder, request.dryRun);
+            var tcgoMigrationOffset = com.daldedor.studio.contracts.client_migration.MigrateTCGODataRequest.CreateMigrateTCGODataRequest(builder, request.dryRun);
 
-            builder.Finish(TCGOMigrationOffset.Value);
+            builder.Finish(tcgoMigrationOffset.Value);
         }
 
         /// <summary>

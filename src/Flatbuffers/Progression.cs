@@ -13,12 +13,12 @@ namespace ClientNetworking.Flatbuffers
         {
             // Builds a vector of ids; a null id fails with the message given.
             var progressionIdOffsets = builder.CreateStrings(request.ProgressionIds, "Progression ID cannot be null");
-            var progressionsIdsOffset = com.daldedor.studio.contracts.client_inventory.GetProgressionsRequest.CreateProgressionIdsVector(builder, progressionIdOffsets);
+            var progressionIdsOffset = com.daldedor.studio.contracts.client_inventory.GetProgressionsRequest.CreateProgressionIdsVector(builder, progressionIdOffsets);
 
-            var protoReqOffset = com.daldedor.studio.contracts.client_inventory.GetProgressionsRequest.CreateGetProgressionsRequest(
-                builder, progressionsIdsOffset);
+            var requestOffset = com.daldedor.studio.contracts.client_inventory.GetProgressionsRequest.CreateGetProgressionsRequest(
+                builder, progressionIdsOffset);
 
-            builder.Finish(protoReqOffset.Value);
+            builder.Finish(requestOffset.Value);
         }
 
         /// <summary>

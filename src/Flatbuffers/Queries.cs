@@ -43,15 +43,15 @@ namespace ClientNetworking.Flatbuffers
 
         internal static QueryResponse DecodeQueryResponse(ByteBuffer bytes)
         {
-            var proto = com.daldedor.studio.contracts.client_gameserver.QueryResponse.GetRootAsQueryResponse(bytes);
+            var queryResponse = com.daldedor.studio.contracts.client_gameserver.QueryResponse.GetRootAsQueryResponse(bytes);
 
             var response = new QueryResponse();
 
             // The result is copied out as raw bytes and is not interpreted here.
-            response.result = proto.GetResultArray();
+            response.result = queryResponse.GetResultArray();
             response.collections = Decoding.ConvertList(
-                proto.CollectionsLength,
-                proto.Collections,
+                queryResponse.CollectionsLength,
+                queryResponse.Collections,
                 ConvertPlayerCollection);
             
             return response;
@@ -63,15 +63,15 @@ namespace ClientNetworking.Flatbuffers
         /// </summary>
         internal static QueryMessage DecodeQueryMessage(ByteBuffer bytes)
         {
-            var proto = com.daldedor.studio.contracts.client_gameserver.QueryMessage.GetRootAsQueryMessage(bytes);
+            var queryMessage = com.daldedor.studio.contracts.client_gameserver.QueryMessage.GetRootAsQueryMessage(bytes);
 
             var response = new QueryMessage();
 
-            response.message = proto.GetMessageArray();
-            response.queryId = proto.QueryId;
+            response.message = queryMessage.GetMessageArray();
+            response.queryId = queryMessage.QueryId;
             response.collections = Decoding.ConvertList(
-                proto.CollectionsLength,
-                proto.Collections,
+                queryMessage.CollectionsLength,
+                queryMessage.Collections,
                 ConvertPlayerCollection);
 
             return response;

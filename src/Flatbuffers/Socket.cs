@@ -85,11 +85,11 @@ namespace ClientNetworking.Flatbuffers
         /// </summary>
         internal static ClientNetworking.Models.WebSocket.ConfigDocNotification DecodeConfigDocNotificationList(ByteBuffer bytes)
         {
-            var nots = com.daldedor.studio.contracts.client_config.ConfigDocNotification.GetRootAsConfigDocNotification(bytes);
+            var notification = com.daldedor.studio.contracts.client_config.ConfigDocNotification.GetRootAsConfigDocNotification(bytes);
 
             var docs = Decoding.ConvertList(
-                nots.DocsLength,
-                new Decoding.Accessor<com.daldedor.studio.contracts.client_config.ConfigDocNotificationData>(nots.Docs),
+                notification.DocsLength,
+                new Decoding.Accessor<com.daldedor.studio.contracts.client_config.ConfigDocNotificationData>(notification.Docs),
                 n => new ConfigDocNotificationData(n.ConfigDocId, n.ContentHash, n.PublishedAt)
             );
 

@@ -105,20 +105,20 @@ namespace ClientNetworking.Stomp
                 if (splitAt < 0)
                     throw new InvalidOperationException("unexpected end of stream");
 
-                string HeaderName = headerLine.Substring(0, splitAt);
+                string headerName = headerLine.Substring(0, splitAt);
                 // The value is everything after the first colon, so values may contain colons.
                 // STOMP escape sequences are not decoded.
-                string HeaderValue = headerLine.Substring(splitAt + 1, headerLine.Length - (splitAt + 1));
+                string headerValue = headerLine.Substring(splitAt + 1, headerLine.Length - (splitAt + 1));
 
                 // Headers not listed here are skipped. A repeated header keeps its last value.
-                switch (HeaderName)
+                switch (headerName)
                 {
-                    case "content-type": frame.ContentType = HeaderValue; break;
-                    case "pay": frame.Payload = HeaderValue; break;
-                    case "receipt": frame.Receipt = HeaderValue; break;
+                    case Headers.ContentType: frame.ContentType = headerValue; break;
+                    case Headers.Payload: frame.Payload = headerValue; break;
+                    case Headers.Receipt: frame.Receipt = headerValue; break;
                     // A value that is not an integer throws FormatException and aborts the parse.
-                    case "receipt-id": frame.ReceiptId = Int32.Parse(HeaderValue); break;
-                    case "x-instance": frame.InstanceId = HeaderValue; break;
+                    case Headers.ReceiptId: frame.ReceiptId = Int32.Parse(headerValue); break;
+                    case Headers.Instance: frame.InstanceId = headerValue; break;
                 }
             }
         }

@@ -8,10 +8,10 @@ namespace ClientNetworking.Models.Friend
         /// <summary>
         /// The argument is stored in friendDorbevioAccountGuid.
         /// </summary>
-        public GetFriendOnlineStatusResponse(bool isOnline, string friendFriendDorbevioGuid)
+        public GetFriendOnlineStatusResponse(bool isOnline, string friendDorbevioAccountGuid)
         {
             this.isOnline = isOnline;
-            this.friendDorbevioAccountGuid = friendFriendDorbevioGuid;
+            this.friendDorbevioAccountGuid = friendDorbevioAccountGuid;
         }
     }
 }
