@@ -92,22 +92,22 @@ namespace ClientNetworking
             {
                 switch (claim.Name)
                 {
-                    case "sn":
+                    case StudioJwt.ClaimScreenName:
                         // Jwt is the new token here; a claim change that clears the token would
                         // make this throw.
                         _client.OnScreenNameChange?.Invoke(Jwt, Jwt.ScreenName);
                         break;
-                    case "psn":
+                    case StudioJwt.ClaimPlaySessionId:
                         if (claim.NewValue != null)
                         {
                             _sessionIdChanged = true;
                         }
                         break;
-                    case "dat":
+                    case StudioJwt.ClaimFlags:
                         // Flag changes are only fired when the "dat" claim changes.
                         _fireFlagChanges();
                         break;
-                    case "tof":
+                    case StudioJwt.ClaimTimeOffset:
                         _client.OnTimeOffsetChange?.Invoke(Jwt, Jwt.TimeOffset);
                         break;
                 }

@@ -12,8 +12,7 @@ namespace ClientNetworking.Models.Inventory
 
         public override string ToString()
         {
-            var str = "ProgresionResponses: " + Utils.DumpList(ProgressionResponses);
-            return str;
+            return "ProgresionResponses: " + Utils.DumpList(ProgressionResponses);
         }
     }
 }
