@@ -40,7 +40,7 @@ namespace ClientNetworking
 
 		/// <summary>
 		/// Type containing the logging functionality used by the
-		/// <see cref="WebsocketPersistent.AddEvent(string, Exception)"/> and <see cref="WebsocketPersistent.DumpEvents(System.Action{string})"/> methods.
+		/// <see cref="WebsocketPersistent.AddEvent(string)"/> and <see cref="WebsocketPersistent.DumpEvents(System.Action{string})"/> methods.
 		/// </summary>
 		private class WsEventLog
 		{
@@ -130,7 +130,7 @@ namespace ClientNetworking
 			_events = new WsEventLog(256);
 		}
 
-		public void AddEvent(string message, Exception exception = null) => _events.Add(exception == null ? message : message + " " + exception.Message);
+		public void AddEvent(string message) => _events.Add(message);
 		public void DumpEvents(System.Action<string> consumer) => _events.Dump(consumer);
 	}
 
